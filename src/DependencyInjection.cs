@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.HttpsPolicy;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Authorization;
 using Microsoft.AspNetCore.Mvc.Controllers;
-using Microsoft.AspNetCore.Mvc.Versioning;
+using Asp.Versioning;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
@@ -362,7 +362,7 @@ public static class DependencyInjection
             config.DefaultApiVersion = new ApiVersion(1, 0);
             // A request with no version resolves to 1.0.
             config.AssumeDefaultVersionWhenUnspecified = true;
-        });
+        }).AddMvc();
         #endregion
 
 

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Threading.Tasks;
+using Asp.Versioning;
 using LANBERO.Application.Web.UseCases.Users.Authenticate;
 using LANBERO.Application.Web.UseCases.Users.Authenticate.DTO;
 using LANBERO.Domain.Service.Providers.Http;
@@ -19,7 +20,7 @@ namespace LANBERO.Web.Controllers
 {
     [ApiController]
     [ApiVersion("1")]
-    [Route("api/v{version:apiVersion}/[controller]")]
+    [Route("[controller]")]
     public class AuthenticateController : ControllerBase
     {
         private readonly ISender sender;

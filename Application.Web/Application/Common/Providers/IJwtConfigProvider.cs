@@ -1,0 +1,8 @@
+namespace LANBERO.Application.Common.Providers;
+
+public interface IJwtConfigProvider
+{
+    string GetSigningKey();
+    string Audience { get; }
+    string Issuer { get; }
+}

@@ -1,0 +1,5 @@
+namespace LANBERO.Application.Web.UseCases.ApplicationSettings.Commands;
+
+public class EmptyClass
+{
+}

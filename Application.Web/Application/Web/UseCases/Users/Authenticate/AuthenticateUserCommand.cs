@@ -1,0 +1,10 @@
+using MediatR;
+using LANBERO.Application.Web.UseCases.Users.Authenticate.DTO;
+using LANBERO.Domain.ValueObjects;
+
+namespace LANBERO.Application.Web.UseCases.Users.Authenticate;
+
+public class AuthenticateUserCommand : IRequest<UserToken>
+{
+    public UserCredentialDTO UserCredential { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace LANBERO.Domain.ValueObjects;
+
+public record UserToken(string Token, DateTime Expires);

@@ -1,0 +1,5 @@
+namespace LANBERO.Domain.Web.Extensions;
+
+public class EmptyClass
+{
+}

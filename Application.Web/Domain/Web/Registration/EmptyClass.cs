@@ -1,0 +1,5 @@
+namespace LANBERO.Domain.Web.Registration;
+
+public class EmptyClass
+{
+}

@@ -1,0 +1,3 @@
+namespace LANBERO.Infrastructure.Files.Models;
+
+public record ExcelCell(string Header, object Value);

@@ -1,0 +1,7 @@
+namespace SQL.Persistence.Data.Models;
+
+public class DbConfig
+{
+    public string SuperAdminEmail { get; set; }
+    public string SuperAdminPassword { get; set; }
+}

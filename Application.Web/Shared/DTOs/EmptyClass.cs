@@ -1,0 +1,5 @@
+namespace LANBERO.Shared.DTOs;
+
+public class EmptyClass
+{
+}

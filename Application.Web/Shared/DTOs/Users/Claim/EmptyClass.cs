@@ -1,0 +1,5 @@
+namespace LANBERO.Shared.DTOs.Users.Claim;
+
+public class EmptyClass
+{
+}
