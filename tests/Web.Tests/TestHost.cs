@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
+using LANBERO.Domain.ValueObjects;
+using LANBERO.Domain.Web.Entities.UserAggregate;
 using LANBERO.Infrastructure;
 using LANBERO.Infrastructure.Emails.Models;
 using Microsoft.AspNetCore.Hosting;
@@ -29,6 +31,31 @@ public class AppFactory : WebApplicationFactory<Program>
     {
         using var scope = Services.CreateScope();
         return query(scope.ServiceProvider.GetRequiredService<DbContextBase>());
+    }
+
+    public const string Password = "Passw0rd!";
+
+    public static string NewEmail() => $"u{Guid.NewGuid():N}@test.example";
+
+    public static object SignupBody(string email, Guid planId = default) => new
+    {
+        user = new { email, firstName = "Ada", lastName = "Lovelace" }, password = new { password = Password }, organisationName = "Org " + email, planId
+    };
+
+    public string Otp(string email) => Db(db => db.Set<User>().Single(u => u.Email == email).OtpCode);
+
+    public async Task<string> TokenAsync(string email, string password = Password)
+    {
+        var response = await Client().PostAsJsonAsync("/api/v1/authenticate", new { email, password });
+        response.EnsureSuccessStatusCode();
+        return (await response.Content.ReadFromJsonAsync<UserToken>()).Token;
+    }
+
+    public async Task<string> AdminTokenAsync(string email)
+    {
+        (await Client().PostAsJsonAsync("/api/v1/signup", SignupBody(email))).EnsureSuccessStatusCode();
+        (await Client().PostAsJsonAsync("/api/v1/signup/activate-account", new { email, otpCode = Otp(email), isOtp = true })).EnsureSuccessStatusCode();
+        return await TokenAsync(email);
     }
 
     public HttpClient Client(string token = null)
