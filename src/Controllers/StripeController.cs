@@ -30,7 +30,7 @@ public class StripeController : ControllerBase
     [ProducesResponseType(200)]
     [ProducesResponseType(400)]
     [ProducesResponseType(404)]
-    public async Task<IActionResult> WebHook([FromBody] object requestBody)
+    public async Task<IActionResult> WebHook()
     {
         var json = await new StreamReader(HttpContext.Request.Body).ReadToEndAsync();
         try
