@@ -394,6 +394,7 @@ public static class DependencyInjection
         {
             // Runs only when SiteSettings:EnableEvents is true.
             services.AddHostedService<IntegrationEventService>();
+            services.AddHostedService<IntegrationEventPublisher>();
         }
 
         return services;
