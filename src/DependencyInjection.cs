@@ -150,11 +150,7 @@ public static class DependencyInjection
         {
             if (useSql)
             {
-                // EnsureCreated does nothing if the database already exists; if it creates the
-                // schema here, that schema has no migrations history, and Migrate may then try to
-                // apply migrations onto tables that already exist.
-                context.Database.EnsureCreated();
-
+                // Migrate creates the database when it does not exist, with its migrations history.
                 // The returned list is not used; Migrate applies any pending migrations itself.
                 context.Database.GetPendingMigrations();
 
