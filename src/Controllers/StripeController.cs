@@ -35,7 +35,7 @@ public class StripeController : ControllerBase
         var json = await new StreamReader(HttpContext.Request.Body).ReadToEndAsync();
         try
         {
-            var stripeEvent = EventUtility.ConstructEvent(json, (string)Request.Headers["Stripe-Signature"], endpointSecret, throwOnApiVersionMismatch: true);
+            var stripeEvent = EventUtility.ConstructEvent(json, Request.Headers["Stripe-Signature"], endpointSecret, throwOnApiVersionMismatch: true);
 
             if (stripeEvent.Type != "Succeded")
             {
