@@ -89,11 +89,10 @@ namespace LANBERO.Web.Filters
                 return;
             }
 
-            var httpStatusCode = HttpStatusCode.InternalServerError;
             // The status and content type are written to the response directly. The JSON body is
             // an object with an Errors array holding the single exception message.
             context.HttpContext.Response.ContentType = "application/json";
-            context.HttpContext.Response.StatusCode = (int)httpStatusCode;
+            context.HttpContext.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
 
             context.Result = new JsonResult(new
             {
@@ -101,12 +100,12 @@ namespace LANBERO.Web.Filters
             });
         }
 
-        private void HandleDomainException(ExceptionContext httpContext)
+        private void HandleDomainException(ExceptionContext context)
         {
-            var exception = httpContext.Exception as DomainException;
+            var exception = context.Exception as DomainException;
             // Detail uses the base exception's message, so the client sees the text of the
             // innermost wrapped exception.
-            httpContext.Result = new ObjectResult(new ProblemDetails
+            context.Result = new ObjectResult(new ProblemDetails
             {
                 Detail = exception.GetBaseException().Message,
                 Title = "Validation",
@@ -115,12 +114,12 @@ namespace LANBERO.Web.Filters
             });
         }
 
-        private void HandleValidationException(ExceptionContext httpContext)
+        private void HandleValidationException(ExceptionContext context)
         {
-            var exception = httpContext.Exception as ValidationException;
+            var exception = context.Exception as ValidationException;
 
             // The exception's Errors fill the errors map of the validation problem body.
-            httpContext.Result = new ObjectResult(new ValidationProblemDetails(exception.Errors)
+            context.Result = new ObjectResult(new ValidationProblemDetails(exception.Errors)
             {
                 Title = "Validation",
                 Status = 400,
@@ -128,11 +127,11 @@ namespace LANBERO.Web.Filters
             });
         }
 
-        private void HandleNotFoundException(ExceptionContext httpContext)
+        private void HandleNotFoundException(ExceptionContext context)
         {
-            var exception = httpContext.Exception as NotFoundException;
+            var exception = context.Exception as NotFoundException;
 
-            httpContext.Result = new NotFoundObjectResult(new ProblemDetails()
+            context.Result = new NotFoundObjectResult(new ProblemDetails()
             {
                 Status = 404,
                 Type = "https://tools.ietf.org/html/rfc7231#section-6.5.4",
@@ -141,10 +140,10 @@ namespace LANBERO.Web.Filters
             });
         }
 
-        private void HandleUnauthorizedAccessException(ExceptionContext httpContext)
+        private void HandleUnauthorizedAccessException(ExceptionContext context)
         {
             // No detail is sent; the body carries only the status, title and type.
-            httpContext.Result = new UnauthorizedObjectResult(new ProblemDetails()
+            context.Result = new UnauthorizedObjectResult(new ProblemDetails()
             {
                 Status = 401,
                 Title = "Unauthorized",
@@ -152,9 +151,9 @@ namespace LANBERO.Web.Filters
             });
         }
 
-        private void HandleForbiddenAccessException(ExceptionContext httpContext)
+        private void HandleForbiddenAccessException(ExceptionContext context)
         {
-            httpContext.Result = new ObjectResult(new ProblemDetails()
+            context.Result = new ObjectResult(new ProblemDetails()
             {
                 Status = 403,
                 Title = "Forbidden",
