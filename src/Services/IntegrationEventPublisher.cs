@@ -32,7 +32,7 @@ public class IntegrationEventPublisher : BackgroundService
         using var scope = serviceProvider.CreateScope();
 
         // Get the service to check the event manager
-        var eventMapping = scope.ServiceProvider.GetRequiredService<IntegratedEventMediator>();
+        var eventMediator = scope.ServiceProvider.GetRequiredService<IntegratedEventMediator>();
 
         while (!stoppingToken.IsCancellationRequested)
         {
