@@ -376,7 +376,6 @@ public static class DependencyInjection
                             x.Ignore(InMemoryEventId.TransactionIgnoredWarning))
                     .EnableDetailedErrors()
                     .EnableSensitiveDataLogging();
-            ;
         }
 
         services.AddInfrastructureServices();
